@@ -117,7 +117,7 @@ namespace NoLimitsArsenalMod
             InitStyles();
             // The fixed window id keeps this window distinct from other IMGUI windows. The
             // returned rect keeps any drag position.
-            windowRect = GUI.Window(889900, windowRect, DrawWindow, "No Limits Arsenal v1.0.5", winStyle);
+            windowRect = GUI.Window(889900, windowRect, DrawWindow, "No Limits Arsenal v1.0.6", winStyle);
         }
 
         void DrawWindow(int id)

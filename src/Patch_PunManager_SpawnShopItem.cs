@@ -14,7 +14,7 @@ namespace NoLimitsArsenalMod
         public static void Prefix(List<Item> itemList, ref int spawnCount)
         {
             // Leaves the list untouched when the setting is off or the list is null.
-            if (!NoLimitsArsenalPlugin.AllowShopDuplicates.Value || itemList == null) return;
+            if (!NoLimitsArsenalPlugin.RestockPurchasedWeapons.Value || itemList == null) return;
             try
             {
                 if (itemList.Count > 0 && itemList.Count < 6)
