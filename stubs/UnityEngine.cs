@@ -80,8 +80,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>() where T : class => GetComponent<T>() ?? transform.parent?.GetComponentInParent<T>();
     }
 
-    public class Behaviour : Component { }
-    public class MonoBehaviour : Behaviour { }
+    public class MonoBehaviour : Component { }
 
     public class Transform : Component
     {
@@ -108,7 +107,6 @@ namespace UnityEngine
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     public struct Quaternion
@@ -146,9 +144,9 @@ namespace UnityEngine
         public void Apply() { }
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum KeyCode { None, Escape, Insert, F1 }
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum FontStyle { Normal, Bold }
+    public enum KeyCode { None, Insert, F1 }
+    public enum CursorLockMode { None, Locked }
 
     public static class Input
     {

@@ -54,12 +54,12 @@ public class PluginTests : HostTests
     [Fact]
     public void CloseButtonRestoresTheCursorAndSaves()
     {
-        Cursor.lockState = CursorLockMode.Confined;
+        Cursor.lockState = CursorLockMode.Locked;
         Frame(KeyCode.F1);
         if (File.Exists(ConfigPath)) File.Delete(ConfigPath);
 
         Assert.Contains("[Закрыть меню (F1)]", Frame(click: "Закрыть меню (F1)"));
-        Assert.Equal(CursorLockMode.Confined, Cursor.lockState);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         Assert.Contains("RestockPurchasedWeapons = True", File.ReadAllText(ConfigPath));
         Assert.Equal("", Frame());
     }
