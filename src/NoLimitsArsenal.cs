@@ -158,7 +158,7 @@ namespace NoLimitsArsenalMod
             // not excluded.
             if (enemy == null && parent == null) return false;
 
-            // 1. Check Enemy Component types
+            // Check Enemy Component types
             if (enemy != null)
             {
                 if (enemy.GetComponent<EnemyGnome>() != null || enemy.GetComponentInChildren<EnemyGnome>() != null) return true;
@@ -182,7 +182,7 @@ namespace NoLimitsArsenalMod
                 }
             }
 
-            // 2. Check Name strings
+            // Check Name strings
             string name = "";
             // The parent's enemyName is checked before the GameObject name. Either way, the match
             // is a case-insensitive substring test.
@@ -255,7 +255,7 @@ namespace NoLimitsArsenalMod
         }
     }
 
-    // 1) INFINITE MOB SOULS: Lifts the health-drop cap on Enemy Health
+    // INFINITE MOB SOULS: Lifts the health-drop cap on Enemy Health
     [HarmonyPatch(typeof(EnemyParent), "Despawn")]
     public static class Patch_EnemyParent_Despawn
     {
@@ -340,7 +340,7 @@ namespace NoLimitsArsenalMod
         }
     }
 
-    // 2) RESTOCK & GUARANTEED TRUCK SPAWN (Part A): Unlock limits on item roll
+    // RESTOCK & GUARANTEED TRUCK SPAWN: Unlock limits on item roll
     [HarmonyPatch(typeof(ShopManager), "GetAllItemsFromStatsManager")]
     public static class Patch_ShopManager_GetAllItemsFromStatsManager
     {
@@ -365,7 +365,7 @@ namespace NoLimitsArsenalMod
         }
     }
 
-    // 3) GUARANTEED TRUCK SPAWN (Part B): Fix ItemManager.GetPurchasedItems bucket compression
+    // GUARANTEED TRUCK SPAWN: Fix ItemManager.GetPurchasedItems bucket compression
     [HarmonyPatch(typeof(ItemManager), "GetPurchasedItems")]
     public static class Patch_ItemManager_GetPurchasedItems
     {
