@@ -176,8 +176,8 @@ namespace NoLimitsArsenalMod
                     }
                     if (anim == null)
                     {
-                        int ch = Traverse.Create(tick).Field("stolenHealth").GetValue<int>();
-                        if (ch <= 0) return true; // Exclude when no stolen health remains
+                        int stolenHealth = Traverse.Create(tick).Field("stolenHealth").GetValue<int>();
+                        if (stolenHealth <= 0) return true; // Exclude when no stolen health remains
                     }
                 }
             }
@@ -264,12 +264,11 @@ namespace NoLimitsArsenalMod
             if (__instance == null || !NoLimitsArsenalPlugin.InfiniteMobSouls.Value) return;
             try
             {
-                Traverse t = Traverse.Create(__instance);
-                Enemy enemy = t.Field("Enemy").GetValue<Enemy>();
+                Traverse parentTraverse = Traverse.Create(__instance);
+                Enemy enemy = parentTraverse.Field("Enemy").GetValue<Enemy>();
                 if (enemy == null) return;
 
-                Traverse st = Traverse.Create(enemy);
-                EnemyHealth health = st.Field("Health").GetValue<EnemyHealth>();
+                EnemyHealth health = Traverse.Create(enemy).Field("Health").GetValue<EnemyHealth>();
                 if (health == null)
                 {
                     health = enemy.GetComponentInChildren<EnemyHealth>();
@@ -285,8 +284,8 @@ namespace NoLimitsArsenalMod
                 }
 
                 // Configure infinite spawns for standard enemies (only if currentHealth is <= 0)
-                Traverse th = Traverse.Create(health);
-                int curHealth = th.Field("healthCurrent").GetValue<int>();
+                Traverse healthTraverse = Traverse.Create(health);
+                int curHealth = healthTraverse.Field("healthCurrent").GetValue<int>();
 
                 // Only dead enemies get the raised cap and reset counter. A despawn with health
                 // remaining keeps its current values.
@@ -296,10 +295,10 @@ namespace NoLimitsArsenalMod
                     health.spawnValuableMax = 999999; //解除 3 限制
                     // Resetting the counter to zero makes the raised cap start fresh for this
                     // despawn.
-                    th.Field("spawnValuableCurrent").SetValue(0);
+                    healthTraverse.Field("spawnValuableCurrent").SetValue(0);
                     
                     // Set the vanilla valuable spawn timer to 15 seconds
-                    t.Field("valuableSpawnTimer").SetValue(15f);
+                    parentTraverse.Field("valuableSpawnTimer").SetValue(15f);
                 }
             }
             catch (Exception e)
