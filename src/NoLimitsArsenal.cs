@@ -292,7 +292,7 @@ namespace NoLimitsArsenalMod
                 if (curHealth <= 0)
                 {
                     health.spawnValuable = true;
-                    health.spawnValuableMax = 999999; //解除 3 限制
+                    health.spawnValuableMax = 999999; // lifts the cap of 3
                     // Resetting the counter to zero makes the raised cap start fresh for this
                     // despawn.
                     healthTraverse.Field("spawnValuableCurrent").SetValue(0);
@@ -329,7 +329,7 @@ namespace NoLimitsArsenalMod
                 // Applied at spawn time as well, so the raised cap is in place before the first
                 // despawn.
                 __instance.spawnValuable = true;
-                __instance.spawnValuableMax = 999999; //解除 3 限制
+                __instance.spawnValuableMax = 999999; // lifts the cap of 3
                 Traverse.Create(__instance).Field("spawnValuableCurrent").SetValue(0);
             }
             catch (Exception e)
